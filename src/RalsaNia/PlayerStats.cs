@@ -1,0 +1,4 @@
+namespace RalsaNia {
+	public class PlayerStats {
+	}
+}

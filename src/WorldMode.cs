@@ -1,0 +1,1 @@
+public enum WorldMode { Day, Night }

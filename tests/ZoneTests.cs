@@ -1,0 +1,125 @@
+using UnityEngine;
+using Xunit;
+
+public class ZoneTests : SceneTest
+{
+    private const int PlayerLayerOff = ~(1 << 2);
+
+    [Fact]
+    public void LightZoneHurtsOnEntryAndEachTickWhileLit_FollowsABlocker_ResetsOnExit()
+    {
+        var light = Make("Lamp", 0f, 5f).AddComponent<Light>();
+        light.intensity = 5f;
+        var zone = Make("Zone", 0f, 1f);
+        Box(zone, 2f, 2f, 2f, true);
+        Add<LightDamageZone3D>(zone, "sourceLight", light, "damagePerTick", 10, "occluderLayers", (LayerMask)PlayerLayerOff);
+        var health = Player(10f, 1f);
+        Load();
+
+        health.transform.position = new Vector3(0f, 1f, 0f);
+        Engine.Step(0.02f);
+        Assert.Equal(90, health.CurrentHP);
+        Engine.Run(0.6f);
+        Assert.Equal(80, health.CurrentHP);
+
+        light.intensity = 1f; // too weak
+        Engine.Run(1f);
+        light.intensity = 5f;
+        light.range = 3f; // out of range
+        Engine.Run(1f);
+        Assert.Equal(80, health.CurrentHP);
+
+        light.range = 10f;
+        Box(Make("Blocker", 0f, 3f), 2f, 0.5f, 2f);
+        Engine.Step(0.02f);
+        Assert.InRange(zone.transform.position.y, 1.1f, 3.3f);
+
+        health.transform.position = new Vector3(10f, 1f, 0f);
+        Engine.Step(0.02f);
+        Near(new Vector3(0f, 1f, 0f), zone.transform.position);
+    }
+
+    [Fact]
+    public void ShadowZoneHurtsPerTickWhenBlocked_GivesGraceWhenLit_MovesToHotspot()
+    {
+        var light = Make("Lamp", 0f, 6f).AddComponent<Light>();
+        light.intensity = 5f;
+        light.range = 20f;
+        var blocker = Make("Blocker", 0f, 3f);
+        Box(blocker, 4f, 0.4f, 4f);
+        var zone = Make("Zone", 0f, 1f);
+        Box(zone, 2f, 6f, 2f, true);
+        Add<ShadowDamageZone3D>(zone, "sourceLight", light, "damagePerTick", 10, "occluderLayers", (LayerMask)PlayerLayerOff);
+        var health = Player(10f, 1f);
+        Load();
+
+        health.transform.position = new Vector3(0f, 1f, 0f);
+        Engine.Step(0.02f);
+        Assert.Equal(90, health.CurrentHP);
+        Engine.Run(0.6f);
+        Assert.Equal(80, health.CurrentHP);
+        Near(new Vector3(0f, 3.1f, 0f), zone.transform.position); // blocker top, nudged toward the player
+
+        blocker.SetActive(false);
+        Engine.Run(1f);
+        Assert.Equal(80, health.CurrentHP);
+        blocker.SetActive(true);
+        Engine.Run(0.2f);
+        Assert.Equal(80, health.CurrentHP); // within the 0.25 s grace
+        Engine.Run(0.1f);
+        Assert.Equal(70, health.CurrentHP);
+
+        health.transform.position = new Vector3(10f, 1f, 0f);
+        Engine.Step(0.02f);
+        Near(new Vector3(0f, 1f, 0f), zone.transform.position);
+    }
+
+    [Fact]
+    public void WeakLightCountsAsShadowOnlyWhenOcclusionIsNotRequired()
+    {
+        var light = Make("Lamp", 0f, 6f).AddComponent<Light>();
+        light.intensity = 0.5f;
+        var zone = Make("Zone", 0f, 1f);
+        Box(zone, 2f, 2f, 2f, true);
+        var shadow = Add<ShadowDamageZone3D>(zone, "sourceLight", light, "damagePerTick", 10, "occluderLayers", (LayerMask)PlayerLayerOff);
+        var health = Player(10f, 1f);
+        Load();
+
+        health.transform.position = new Vector3(0f, 1f, 0f);
+        Engine.Run(1f);
+        Assert.Equal(100, health.CurrentHP);
+
+        health.transform.position = new Vector3(10f, 1f, 0f);
+        Engine.Step(0.02f);
+        Engine.Set(shadow, "requireOcclusionToCountAsShadow", false);
+        health.transform.position = new Vector3(0f, 1f, 0f);
+        Engine.Step(0.02f);
+        Assert.Equal(90, health.CurrentHP);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void FollowZoneStopsFollowersWhileThePlayerIsInside(bool disableWhileInside)
+    {
+        var follower = Add<StickToPlayer_XOnlyFixedYZ>(Make("Follower", 0f, 5f));
+        var zone = Make("Zone", 5f, 0f);
+        Box(zone, 2f, 2f, 2f, true);
+        Add<FollowDisableZone>(zone, "followers", new[] { follower }, "disableWhileInside", disableWhileInside);
+        var player = Player(0f, 0f).gameObject;
+        var other = Make("Crate", 0f, 0f);
+        Box(other, 1f, 1f, 1f);
+        Load();
+
+        other.transform.position = new Vector3(5f, 0f, 0f);
+        Engine.Step(0.02f);
+        Assert.True(follower.GetFollowEnabled());
+
+        player.transform.position = new Vector3(5f, 0f, 0f);
+        Engine.Step(0.02f);
+        Assert.Equal(!disableWhileInside, follower.GetFollowEnabled());
+        player.transform.position = new Vector3(0f, 0f, 0f);
+        Engine.Step(0.02f);
+        Assert.Equal(disableWhileInside, follower.GetFollowEnabled());
+    }
+}
