@@ -198,10 +198,14 @@ public class DayNightTests : SceneTest
 
         controller.SetNight(false);
         Assert.Same(toDay, sfx.clip);
-        controller.ForceNightImmediate();
+        controller.ForceNightImmediate(); // cancels the pending day loop
         Engine.Run(1f);
         Assert.Same(night, music.clip);
         Assert.True(music.isPlaying);
         Assert.False(sfx.isPlaying);
+
+        controller.ForceDayImmediate();
+        Assert.Same(day, music.clip);
+        Assert.True(music.isPlaying);
     }
 }
