@@ -5,56 +5,65 @@ public class ZoneTests : SceneTest
 {
     private const int PlayerLayerOff = ~(1 << 2);
 
+    private Light lamp;
+    private GameObject zone;
+    private Health health;
+
+    // A lamp above a trigger zone at (0, 1, 0), and a player waiting outside it at x = 10.
+    private T LampOverZone<T>(float lampY, float intensity, float zoneHeight) where T : Component
+    {
+        lamp = Make("Lamp", 0f, lampY).AddComponent<Light>();
+        lamp.intensity = intensity;
+        zone = Make("Zone", 0f, 1f);
+        Box(zone, 2f, zoneHeight, 2f, true);
+        var script = Add<T>(zone, "sourceLight", lamp, "damagePerTick", 10, "occluderLayers", (LayerMask)PlayerLayerOff);
+        health = Player(10f, 1f);
+        return script;
+    }
+
+    private void MovePlayerTo(float x)
+    {
+        health.transform.position = new Vector3(x, 1f, 0f);
+        Engine.Step(0.02f);
+    }
+
     [Fact]
     public void LightZoneHurtsOnEntryAndEachTickWhileLit_FollowsABlocker_ResetsOnExit()
     {
-        var light = Make("Lamp", 0f, 5f).AddComponent<Light>();
-        light.intensity = 5f;
-        var zone = Make("Zone", 0f, 1f);
-        Box(zone, 2f, 2f, 2f, true);
-        Add<LightDamageZone3D>(zone, "sourceLight", light, "damagePerTick", 10, "occluderLayers", (LayerMask)PlayerLayerOff);
-        var health = Player(10f, 1f);
+        LampOverZone<LightDamageZone3D>(5f, 5f, 2f);
         Load();
 
-        health.transform.position = new Vector3(0f, 1f, 0f);
-        Engine.Step(0.02f);
+        MovePlayerTo(0f);
         Assert.Equal(90, health.CurrentHP);
         Engine.Run(0.6f);
         Assert.Equal(80, health.CurrentHP);
 
-        light.intensity = 1f; // too weak
+        lamp.intensity = 1f; // too weak
         Engine.Run(1f);
-        light.intensity = 5f;
-        light.range = 3f; // out of range
+        lamp.intensity = 5f;
+        lamp.range = 3f; // out of range
         Engine.Run(1f);
         Assert.Equal(80, health.CurrentHP);
 
-        light.range = 10f;
+        lamp.range = 10f;
         Box(Make("Blocker", 0f, 3f), 2f, 0.5f, 2f);
         Engine.Step(0.02f);
         Assert.InRange(zone.transform.position.y, 1.1f, 3.3f);
 
-        health.transform.position = new Vector3(10f, 1f, 0f);
-        Engine.Step(0.02f);
+        MovePlayerTo(10f);
         Near(new Vector3(0f, 1f, 0f), zone.transform.position);
     }
 
     [Fact]
     public void ShadowZoneHurtsPerTickWhenBlocked_GivesGraceWhenLit_MovesToHotspot()
     {
-        var light = Make("Lamp", 0f, 6f).AddComponent<Light>();
-        light.intensity = 5f;
-        light.range = 20f;
+        LampOverZone<ShadowDamageZone3D>(6f, 5f, 6f);
+        lamp.range = 20f;
         var blocker = Make("Blocker", 0f, 3f);
         Box(blocker, 4f, 0.4f, 4f);
-        var zone = Make("Zone", 0f, 1f);
-        Box(zone, 2f, 6f, 2f, true);
-        Add<ShadowDamageZone3D>(zone, "sourceLight", light, "damagePerTick", 10, "occluderLayers", (LayerMask)PlayerLayerOff);
-        var health = Player(10f, 1f);
         Load();
 
-        health.transform.position = new Vector3(0f, 1f, 0f);
-        Engine.Step(0.02f);
+        MovePlayerTo(0f);
         Assert.Equal(90, health.CurrentHP);
         Engine.Run(0.6f);
         Assert.Equal(80, health.CurrentHP);
@@ -69,31 +78,23 @@ public class ZoneTests : SceneTest
         Engine.Run(0.1f);
         Assert.Equal(70, health.CurrentHP);
 
-        health.transform.position = new Vector3(10f, 1f, 0f);
-        Engine.Step(0.02f);
+        MovePlayerTo(10f);
         Near(new Vector3(0f, 1f, 0f), zone.transform.position);
     }
 
     [Fact]
     public void WeakLightCountsAsShadowOnlyWhenOcclusionIsNotRequired()
     {
-        var light = Make("Lamp", 0f, 6f).AddComponent<Light>();
-        light.intensity = 0.5f;
-        var zone = Make("Zone", 0f, 1f);
-        Box(zone, 2f, 2f, 2f, true);
-        var shadow = Add<ShadowDamageZone3D>(zone, "sourceLight", light, "damagePerTick", 10, "occluderLayers", (LayerMask)PlayerLayerOff);
-        var health = Player(10f, 1f);
+        var shadow = LampOverZone<ShadowDamageZone3D>(6f, 0.5f, 2f);
         Load();
 
-        health.transform.position = new Vector3(0f, 1f, 0f);
+        MovePlayerTo(0f);
         Engine.Run(1f);
         Assert.Equal(100, health.CurrentHP);
 
-        health.transform.position = new Vector3(10f, 1f, 0f);
-        Engine.Step(0.02f);
+        MovePlayerTo(10f);
         Engine.Set(shadow, "requireOcclusionToCountAsShadow", false);
-        health.transform.position = new Vector3(0f, 1f, 0f);
-        Engine.Step(0.02f);
+        MovePlayerTo(0f);
         Assert.Equal(90, health.CurrentHP);
     }
 

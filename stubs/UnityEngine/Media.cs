@@ -76,6 +76,12 @@ namespace UnityEngine
         public void Clear() => floats.Clear();
         public void SetFloat(int nameID, float value) => floats[nameID] = value;
         public float GetFloat(int nameID) => floats.TryGetValue(nameID, out var v) ? v : 0f;
+
+        internal void CopyTo(MaterialPropertyBlock dest)
+        {
+            dest.floats.Clear();
+            foreach (var p in floats) dest.floats[p.Key] = p.Value;
+        }
     }
 
     public class Renderer : Component
@@ -95,17 +101,8 @@ namespace UnityEngine
             }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            block.Clear();
-            foreach (var p in properties.floats) block.floats[p.Key] = p.Value;
-        }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            foreach (var p in block.floats) dest.floats[p.Key] = p.Value;
-        }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyTo(block);
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => block.CopyTo(dest);
     }
 
     public class MeshRenderer : Renderer { }

@@ -102,28 +102,12 @@ namespace UnityEngine
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public bool CompareTag(string t) => gameObject.tag == t;
 
-        // Self first, then children, active objects only.
-        public T GetComponentInChildren<T>()
-        {
-            foreach (var t in transform.SelfAndChildren())
-            {
-                if (!t.gameObject.activeInHierarchy) continue;
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
+        // Self first, active objects only.
+        public T GetComponentInChildren<T>() => FirstActive<T>(transform.SelfAndChildren());
+        public T GetComponentInParent<T>() => FirstActive<T>(transform.SelfAndParents());
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; !(t is null); t = t.parent)
-            {
-                if (!t.gameObject.activeInHierarchy) continue;
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
+        private static T FirstActive<T>(IEnumerable<Transform> chain) => chain.Where(t => t.gameObject.activeInHierarchy)
+            .Select(t => t.gameObject.GetComponent<T>()).FirstOrDefault(c => c != null);
 
         internal virtual void Activated() { }
         internal virtual void Deactivated() { }
@@ -247,6 +231,11 @@ namespace UnityEngine
 
         internal IEnumerable<Transform> SelfAndChildren() =>
             new[] { this }.Concat(children.ToList().SelectMany(c => c.SelfAndChildren()));
+
+        internal IEnumerable<Transform> SelfAndParents()
+        {
+            for (var t = this; !(t is null); t = t.parent_) yield return t;
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

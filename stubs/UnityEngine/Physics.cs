@@ -169,7 +169,7 @@ namespace UnityEngine
         // Transforms are read directly, so there is nothing to push.
         public static void SyncTransforms() { }
 
-        private static IEnumerable<Collider> Colliders(int layerMask = ~0, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+        private static List<Collider> Colliders(int layerMask = ~0, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Engine.objects.Where(g => g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
                 .SelectMany(g => g.components.OfType<Collider>())
                 .Where(c => c.enabled && !c.destroyed && !(c.isTrigger && q == QueryTriggerInteraction.Ignore)).ToList();
@@ -185,7 +185,7 @@ namespace UnityEngine
         // After each fixed step: trigger Enter, Stay and Exit to the scripts on both objects.
         internal static void Step()
         {
-            var all = Colliders().ToList();
+            var all = Colliders();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
