@@ -396,15 +396,15 @@ public class DayNightLightToggle : MonoBehaviour
             }
             else
             {
-                if (!restoreDayValuesOnToggleBack)
+                if (!restoreDayValuesOnToggleBack || !dayLightStates.TryGetValue(l, out var sday))
                 {
-                    // Target equals start, so the day transition with restoring off leaves the
-                    // lights unchanged.
+                    // Target equals start, so the day transition with restoring off, or for a light
+                    // not captured in Awake, leaves the lights unchanged.
                     targetUseTemp[i] = l.useColorTemperature;
                     targetTemp[i] = l.colorTemperature;
                     targetIntensity[i] = l.intensity;
                 }
-                else if (dayLightStates.TryGetValue(l, out var sday))
+                else
                 {
                     targetUseTemp[i] = sday.useColorTemperature;
                     targetTemp[i] = sday.colorTemperature;

@@ -206,15 +206,15 @@ public class Health : MonoBehaviour
 
     private void RespawnInternal()
     {
-        // With no respawn point the player is revived in place, and HP is not refilled.
+        if (refillHPOnRespawn)
+            currentHP = maxHP;
+
+        // With no respawn point the player is revived in place.
         if (respawnPoint == null)
         {
             Debug.LogWarning("Health: No respawnPoint set. Touch a checkpoint or assign one.");
             return;
         }
-
-        if (refillHPOnRespawn)
-            currentHP = maxHP;
 
         // Start above respawn point
         Vector3 targetPos = respawnPoint.position + Vector3.up * spawnUpOffset;

@@ -66,10 +66,10 @@ public class JumpHoldAudio : MonoBehaviour
         // If grounded, no jump audio
         if (grounded)
         {
+            // Landing after a played hold disarms too; a bounce back into the air with the button
+            // still held stays silent. The press itself may come while still grounded.
+            if (playing) armedByPress = false;
             StopHold();
-            // Landing disarms too; a bounce back into the air with the button still held stays
-            // silent.
-            armedByPress = false;
             return;
         }
 

@@ -71,7 +71,8 @@ public class LightDamageZone3D : MonoBehaviour
             return;
 
         float proxy = ComputeProxy(sourceLight, other.transform.position);
-        if (proxy >= lightThreshold)
+        // Another collider of the same Health already inside keeps the shared timer's pace.
+        if (proxy >= lightThreshold && (!nextTickTime.TryGetValue(health, out float nextTime) || Time.time >= nextTime))
         {
             health.TakeDamage(Mathf.Max(1, damagePerTick));
         }
@@ -161,7 +162,7 @@ public class LightDamageZone3D : MonoBehaviour
         // Detection distance for blockers (limit to light range)
         float maxDist = Mathf.Min(dist, Mathf.Max(0.001f, sourceLight.range));
 
-        if (Physics.Raycast(lightPos, dir, out RaycastHit hit, maxDist, occluderLayers, QueryTriggerInteraction.Ignore))
+        if (Physics.Raycast(lightPos, dir, out RaycastHit hit, maxDist, occluderLayers, QueryTriggerInteraction.Ignore) && !hit.collider.CompareTag(playerTag))
         {
             // Blocker found, move trigger zone to blocker hit point
             Vector3 targetPos = hit.point + hit.normal * blockerSnapOffset;

@@ -99,7 +99,8 @@ public class ShadowDamageZone3D : MonoBehaviour
             UpdateZoneReposition(other.transform.position, occluded, occluderHit);
         }
 
-        if (shadow && CanDoImmediateTick(hp))
+        // Another collider of the same Health already inside keeps the shared timer's pace.
+        if (shadow && CanDoImmediateTick(hp) && (!nextTickTime.TryGetValue(hp, out float next) || Time.time >= next))
         {
             // Deals at least 1 damage even when damagePerTick is zero or negative.
             hp.TakeDamage(Mathf.Max(1, damagePerTick));
@@ -229,11 +230,11 @@ public class ShadowDamageZone3D : MonoBehaviour
 
         // The ray stops at the player or at the light's range, whichever is nearer. Blockers
         // behind the player or out of range never count. Trigger colliders, including this zone,
-        // are ignored.
+        // and the player's own tagged colliders are ignored.
         float maxDist = Mathf.Min(dist, Mathf.Max(0.001f, l.range));
 
         // Hit FIRST blocker along ray origin->player
-        if (Physics.Raycast(origin, dir, out hit, maxDist, occluderLayers, QueryTriggerInteraction.Ignore))
+        if (Physics.Raycast(origin, dir, out hit, maxDist, occluderLayers, QueryTriggerInteraction.Ignore) && !hit.collider.CompareTag(playerTag))
         {
             // Blocker is before player => player is shadowed
             return true;

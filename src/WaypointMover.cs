@@ -108,7 +108,7 @@ public class WaypointMover : MonoBehaviour
 
         // If using Rigidbody: move with physics (kinematic)
         if (useRigidbodyIfPresent && rb != null && rb.isKinematic)
-            rb.MovePosition(next);
+            rb.MovePosition(useLocalSpace && transform.parent != null ? transform.parent.TransformPoint(next) : next);
         else
             SetPosition(next);
 
@@ -116,7 +116,7 @@ public class WaypointMover : MonoBehaviour
         {
             // End segment exactly at B
             if (useRigidbodyIfPresent && rb != null && rb.isKinematic)
-                rb.MovePosition(b);
+                rb.MovePosition(useLocalSpace && transform.parent != null ? transform.parent.TransformPoint(b) : b);
             else
                 SetPosition(b);
 

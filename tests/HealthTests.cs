@@ -69,17 +69,15 @@ public class HealthTests : SceneTest
     }
 
     [Fact]
-    public void WithoutRespawnPointThePlayerRevivesInPlaceWithoutHP()
+    public void WithoutRespawnPointThePlayerRevivesInPlace()
     {
         var health = DyingPlayer();
         Load();
         health.TakeDamage(100);
         Engine.Run(1f);
         Near(new Vector3(3f, 1f, 0f), health.transform.position);
-        Assert.Equal(0, health.CurrentHP);
+        Assert.Equal(100, health.CurrentHP);
         Assert.True(mover.enabled);
-        health.Heal(5);
-        Assert.Equal(5, health.CurrentHP);
     }
 
     [Fact]

@@ -71,6 +71,17 @@ public class MotionTests : SceneTest
     }
 
     [Fact]
+    public void LocalSpaceWaypointsDriveARigidbodyUnderAMovedParent()
+    {
+        var mover = Platform("useLocalSpace", true, "interpolation", WaypointMover.InterpMode.Lerp);
+        mover.transform.parent = Make("Rig", 10f).transform;
+        mover.gameObject.AddComponent<Rigidbody>();
+        Load();
+        RunTo(0.5f);
+        Near(new Vector3(11f, 0f, 0f), mover.transform.position, 0.05f);
+    }
+
+    [Fact]
     public void LoopRunsStraightBackToTheFirstWaypoint_SpeedModeAndSmoothStep()
     {
         var mover = Platform("pathMode", WaypointMover.PathMode.Loop, "useSpeedInsteadOfDuration", true, "speed", 4f);
@@ -126,26 +137,25 @@ public class MotionTests : SceneTest
         Load();
         void At(float y) => player.transform.position = new Vector3(0f, y, 0f);
 
-        Engine.Press(KeyCode.Space); // pressed on the ground
-        Engine.Step(0.02f);
+        Engine.Press(KeyCode.Space); // pressed on the ground, which the jump leaves two steps later
+        Engine.Run(0.04f, 0.02f);
         At(2f);
-        Engine.Step(0.02f);
-        Assert.False(source.isPlaying); // still held, but the press was spent on the ground
-
-        Engine.Release(KeyCode.Space);
-        Engine.Step(0.02f);
-        Engine.Press(KeyCode.Space);
         Engine.Step(0.02f);
         Assert.True(source.isPlaying && source.loop);
         Assert.Same(clip, source.clip);
-        Engine.Release(KeyCode.Space);
+        At(0f);
         Engine.Step(0.02f);
         Assert.False(source.isPlaying);
+        At(2f);
+        Engine.Step(0.02f);
+        Assert.False(source.isPlaying); // still held, but landing spent the press
 
+        Engine.Release(KeyCode.Space);
+        Engine.Step(0.02f);
         Engine.Press(KeyCode.Space);
         Engine.Step(0.02f);
         Assert.True(source.isPlaying);
-        At(0f);
+        Engine.Release(KeyCode.Space);
         Engine.Step(0.02f);
         Assert.False(source.isPlaying);
     }

@@ -83,6 +83,23 @@ public class ZoneTests : SceneTest
     }
 
     [Fact]
+    public void ThePlayersOwnColliderBlocksNoLight()
+    {
+        var shadow = LampOverZone<ShadowDamageZone3D>(6f, 5f, 2f);
+        Engine.Set(shadow, "occluderLayers", (LayerMask)~0);
+        health.gameObject.layer = 0;
+        var lightZone = Make("LightZone", 0f, 1f);
+        Box(lightZone, 2f, 2f, 2f, true);
+        Add<LightDamageZone3D>(lightZone, "sourceLight", lamp, "lightThreshold", 100f);
+        Load();
+
+        MovePlayerTo(0f);
+        Engine.Run(1f);
+        Assert.Equal(100, health.CurrentHP);
+        Near(new Vector3(0f, 1f, 0f), lightZone.transform.position);
+    }
+
+    [Fact]
     public void WeakLightCountsAsShadowOnlyWhenOcclusionIsNotRequired()
     {
         var shadow = LampOverZone<ShadowDamageZone3D>(6f, 0.5f, 2f);
