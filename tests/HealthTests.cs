@@ -78,6 +78,8 @@ public class HealthTests : SceneTest
         Near(new Vector3(3f, 1f, 0f), health.transform.position);
         Assert.Equal(100, health.CurrentHP);
         Assert.True(mover.enabled);
+        health.TakeDamage(5);
+        Assert.Equal(95, health.CurrentHP);
     }
 
     [Fact]
