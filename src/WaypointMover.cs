@@ -183,7 +183,6 @@ public class WaypointMover : MonoBehaviour
     {
         if (arr == null || arr.Length == 0) return defaultValue;
 
-        // If array is shorter, repeat last value
         if (index < arr.Length) return arr[index];
         // A shorter array repeats its last value. For example, {1} makes every segment 1 s.
         return arr[arr.Length - 1];
