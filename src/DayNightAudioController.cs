@@ -225,8 +225,7 @@ public class DayNightAudioController : MonoBehaviour
         if (sfxSource == null || sfxSource == musicSource)
         {
             // Find an AudioSource that isn't musicSource
-            AudioSource[] all = GetComponents<AudioSource>();
-            foreach (var s in all)
+            foreach (var s in GetComponents<AudioSource>())
             {
                 if (s != musicSource)
                 {

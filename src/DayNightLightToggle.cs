@@ -198,8 +198,7 @@ public class DayNightLightToggle : MonoBehaviour
             if (e == null || !e.enabled || e.target == null) continue;
             if (!e.applyOnAwake) continue;
 
-            float targetAlpha = ComputeTargetAlpha(e, night: false);
-            ApplyAlphaImmediate(e.target, targetAlpha);
+            ApplyAlphaImmediate(e.target, ComputeTargetAlpha(e, night: false));
         }
 
         // Initialize enabled/disabled objects to DAY state immediately on Awake
@@ -547,15 +546,11 @@ public class DayNightLightToggle : MonoBehaviour
         }
 
         // LocalInitial
-        var right = initialRight[t];
-        var up = initialUp[t];
-        var fwd = initialForward[t];
-
         return e.axis switch
         {
-            AxisChoice.X => right,
-            AxisChoice.Y => up,
-            _ => fwd
+            AxisChoice.X => initialRight[t],
+            AxisChoice.Y => initialUp[t],
+            _ => initialForward[t]
         };
     }
 
